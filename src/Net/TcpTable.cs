@@ -24,7 +24,7 @@ namespace PortViewer.Net
 			IntPtr pTcpTable = IntPtr.Zero;
 			try {
 				IntPtr heap = GetProcessHeap();
-				pTcpTable = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(uint)));
+				pTcpTable = Marshal.AllocHGlobal(IntPtr.Size);
 				// The API writes a pointer to a table it allocates on the process heap into
 				// pTcpTable; that table itself is not freed here.
 				uint error = AllocateAndGetTcpExTableFromStack(
@@ -35,8 +35,7 @@ namespace PortViewer.Net
 								,AF_INET
 								);
 				if(error == NO_ERROR) {
-					// ReadInt32 reads a 32-bit pointer, which holds only in a 32-bit process.
-					IntPtr pTcpTableBuff = new IntPtr(Marshal.ReadInt32(pTcpTable));
+					IntPtr pTcpTableBuff = Marshal.ReadIntPtr(pTcpTable);
 					return parseTcpTable(pTcpTableBuff);
 				}
 			} catch(Exception ex) {
@@ -100,9 +99,8 @@ namespace PortViewer.Net
 		/// <returns>PortViewer.Net.TcpInfo オブジェクトのコレクションです。</returns>
 		private IList parseTcpTable(IntPtr pTcpTable) {
 			int rowCount = Marshal.ReadInt32(pTcpTable);
-			// The table starts with a 32-bit row count, followed directly by the rows; ToInt32
-			// limits the pointer arithmetic to 32-bit addresses.
-			IntPtr rowPointer = new IntPtr(pTcpTable.ToInt32() + Marshal.SizeOf(typeof(uint)));
+			// The table starts with a 32-bit row count, followed directly by the rows.
+			IntPtr rowPointer = new IntPtr(pTcpTable.ToInt64() + Marshal.SizeOf(typeof(uint)));
 			IList tcpTable =new ArrayList();
 			for(int i=0; i<rowCount; i++) {
 				MIB_TCPROW_OWNER_PID tableRow = new MIB_TCPROW_OWNER_PID();
@@ -123,7 +121,7 @@ namespace PortViewer.Net
 					tcpInfo.RemotePort = (((int)tableRow.dwRemotePort & 0xff00) >> 8 | ((int)tableRow.dwRemotePort & 0x00ff) <<  8);
 				}
 				tcpTable.Add(tcpInfo);
-				rowPointer = new IntPtr(rowPointer.ToInt32() + Marshal.SizeOf(typeof(MIB_TCPROW_OWNER_PID)));
+				rowPointer = new IntPtr(rowPointer.ToInt64() + Marshal.SizeOf(typeof(MIB_TCPROW_OWNER_PID)));
 			}
 			return tcpTable;
 		}

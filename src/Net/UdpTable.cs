@@ -22,18 +22,17 @@ namespace PortViewer.Net
 
 		/// <summary>
 		/// Uses the older API, which allocates the table itself on the given heap and writes a
-		/// pointer to it into the 4-byte buffer.
+		/// pointer to it into the pointer-sized buffer.
 		/// </summary>
 		public IList AllocateAndGetUdpExTableFromStack()
 		{
 			IntPtr pUdpTable = IntPtr.Zero;
 			try {
 				IntPtr hHeap = new IntPtr(GetProcessHeap().ToInt64());
-				pUdpTable = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(UInt32)));
+				pUdpTable = Marshal.AllocHGlobal(IntPtr.Size);
 				uint retval = AllocateAndGetUdpExTableFromStack(pUdpTable, true, hHeap, 0, SockAddr.AF_INET);
 				if (retval == 0) {
-					// Reading only 32 bits of the pointer holds only in a 32-bit process.
-					IntPtr pTable = new IntPtr(Marshal.ReadInt32(pUdpTable));
+					IntPtr pTable = Marshal.ReadIntPtr(pUdpTable);
 					return parseUdpTable(pTable);
 				}
 			} catch (Exception ex) {
@@ -75,7 +74,7 @@ namespace PortViewer.Net
 		{
 			int numEntries = Marshal.ReadInt32(pUdpTable);
 			// The entries follow a 4-byte count.
-			IntPtr pOwnEntry = new IntPtr(pUdpTable.ToInt32() + Marshal.SizeOf(typeof(UInt32)));
+			IntPtr pOwnEntry = new IntPtr(pUdpTable.ToInt64() + Marshal.SizeOf(typeof(UInt32)));
 			IList result = new ArrayList();
 			for (int i = 0; i < numEntries; i++) {
 				MIB_UDPROWEX ownEntry = new MIB_UDPROWEX();
@@ -92,7 +91,7 @@ namespace PortViewer.Net
 				result.Add(info);
 				// Stepping by the struct size assumes MIB_UDPROWEX matches the native row layout
 				// with no extra padding.
-				pOwnEntry = new IntPtr(pOwnEntry.ToInt32() + Marshal.SizeOf(typeof(MIB_UDPROWEX)));
+				pOwnEntry = new IntPtr(pOwnEntry.ToInt64() + Marshal.SizeOf(typeof(MIB_UDPROWEX)));
 			}
 			return result;
 		}
