@@ -69,10 +69,7 @@ namespace PortViewer.Utilities
 				for (int i = 0; i < listView.SelectedItems.Count; i++) {
 					ListViewItem item = listView.SelectedItems[i];
 					for (int j = 0; j < item.SubItems.Count; j++) {
-						// AppendFormat treats the cell text as a format string, so a brace in a
-						// cell such as "{0}" makes it throw; the catch below then reports the copy
-						// as failed.
-						sb.AppendFormat(item.SubItems[j].Text);
+						sb.Append(item.SubItems[j].Text);
 						if (j != item.SubItems.Count - 1) {
 							sb.AppendFormat("\t");
 						}
