@@ -515,9 +515,8 @@ namespace PortViewer
 				MessageBox.Show(
 					 Messages.LFWin32ApiFailed + ex.ToString()
 					,Messages.ErrorDialogTitle, MessageBoxButtons.OK, MessageBoxIcon.Hand);
-				// On failure the views are left as they were, although BuildPortList has already
-				// set the lists to null or partially rebuilt them.
-				return;
+				// As at start, the views are then filled with whatever lists were built, so
+				// a table that failed shows empty rather than stale rows.
 			}
 			FillTcpListView();
 			FillUdpListView();
