@@ -137,14 +137,23 @@ namespace PortViewer.Tests
 			}
 		}
 
-		/// <summary>The first shown window whose title starts with the text, or "" if none comes.</summary>
-		public static string WaitForWindow(string title)
+		/// <summary>The shown windows' ids.</summary>
+		public static string[] Windows()
+		{
+			return Xdotool("search --onlyvisible --name .").Split('\n');
+		}
+
+		/// <summary>
+		/// The first shown window, not among those given, whose title starts with the text; ""
+		/// if none comes.
+		/// </summary>
+		public static string WaitForWindow(string title, params string[] before)
 		{
 			for (int i = 0; i < 60; i++) {
-				foreach (string window in Xdotool("search --onlyvisible --name .").Split('\n')) {
-					if (Run("xprop", "-id " + window + " _NET_WM_NAME").Contains("= \"" + title)) {
-						return window;
-					}
+				string found = Windows().Except(before)
+					.FirstOrDefault(w => Run("xprop", "-id " + w + " _NET_WM_NAME").Contains("= \"" + title));
+				if (found != null) {
+					return found;
 				}
 				Thread.Sleep(500);
 			}

@@ -22,7 +22,8 @@ namespace PortViewer.Tests
 		{
 			listener.Start();
 			form = new ListForm();
-			form.Show();
+			// A failure dialog at start is closed after Answering's deadline, and the test fails.
+			Gui.Answering(() => { form.Show(); Application.DoEvents(); });
 		}
 
 		public void Dispose()

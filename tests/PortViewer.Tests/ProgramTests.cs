@@ -9,11 +9,17 @@ namespace PortViewer.Tests
 	{
 		readonly string exe = "\"" + typeof(ListForm).Assembly.Location + "\"";
 
+		string window;
+		string[] before;
+
 		/// <summary>Starts the program and waits until its window is up, focused and ready.</summary>
 		Process Start(string file, string arguments)
 		{
+			// Only this run's windows count; one of a program run before may still be closing.
+			before = Gui.Windows();
 			Process app = Gui.Start(file, arguments);
-			Gui.Xdotool("windowfocus " + Gui.WaitForWindow(Messages.LFTitle));
+			window = Gui.WaitForWindow(Messages.LFTitle, before);
+			Gui.Xdotool("windowfocus " + window);
 			Thread.Sleep(1000);
 			return app;
 		}
@@ -34,14 +40,14 @@ namespace PortViewer.Tests
 			using (Process app = Start("mono", exe)) {
 				// Keys sent while the window still settles can be lost, so the menu is tried again.
 				for (int i = 0; i < 5 && !app.WaitForExit(2000); i++) {
-					Gui.Xdotool("key alt+f");
+					Gui.Xdotool("windowfocus " + window + " key alt+f");
 					Thread.Sleep(500);
 					Gui.Xdotool("key x");
 				}
 				Assert.True(Ended(app));
 			}
 			using (Process app = Start("mono", exe)) {
-				Gui.Xdotool("mousemove --window " + Gui.WaitForWindow(Messages.CloseAction) + " 10 10 click 1");
+				Gui.Xdotool("mousemove --window " + Gui.WaitForWindow(Messages.CloseAction, before) + " 10 10 click 1");
 				Assert.True(Ended(app));
 			}
 		}
@@ -53,15 +59,16 @@ namespace PortViewer.Tests
 		[Fact]
 		public void UnreadableTablesShowFailureDialogAtStartAndOnRefresh()
 		{
+			before = Gui.Windows();
 			using (Process app = Gui.Start("unshare", "--kill-child -m -p -f sh -c 'mount -t proc -o subset=pid proc /proc && exec mono " + exe + "'")) {
 				try {
-					string dialog = Gui.WaitForWindow(Messages.ErrorDialogTitle);
+					string dialog = Gui.WaitForWindow(Messages.ErrorDialogTitle, before);
 					Assert.NotEqual("", dialog);
 					Gui.Xdotool("windowfocus " + dialog + " key Return");
 					Thread.Sleep(1000);
-					Gui.Xdotool("windowfocus " + Gui.WaitForWindow(Messages.LFTitle));
-					Gui.Xdotool("mousemove --window " + Gui.WaitForWindow(Messages.LFUpdateAction) + " 10 10 click 1");
-					Assert.NotEqual("", Gui.WaitForWindow(Messages.ErrorDialogTitle));
+					Gui.Xdotool("windowfocus " + Gui.WaitForWindow(Messages.LFTitle, before));
+					Gui.Xdotool("mousemove --window " + Gui.WaitForWindow(Messages.LFUpdateAction, before) + " 10 10 click 1");
+					Assert.NotEqual("", Gui.WaitForWindow(Messages.ErrorDialogTitle, before));
 				} finally {
 					app.Kill();
 				}
