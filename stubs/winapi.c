@@ -70,28 +70,26 @@ static size_t find_owners(struct owner **out)
 	return n;
 }
 
-static int compare_tcp(const void *a, const void *b)
+/* Compares rows by their endpoints, each an address and a port, as numbers in host order. */
+static int compare_endpoints(const uint32_t *x, const uint32_t *y, int endpoints)
 {
-	const uint32_t *x = a, *y = b;
-	static const int keys[] = { 1, 2, 3, 4 };
-	for (int i = 0; i < 4; i++) {
-		int k = keys[i];
-		uint32_t u = (k % 2) ? ntohl(x[k]) : ntohs((uint16_t)x[k]);
-		uint32_t v = (k % 2) ? ntohl(y[k]) : ntohs((uint16_t)y[k]);
+	for (int i = 0; i < endpoints * 2; i++) {
+		uint32_t u = (i % 2) ? ntohs((uint16_t)x[i]) : ntohl(x[i]);
+		uint32_t v = (i % 2) ? ntohs((uint16_t)y[i]) : ntohl(y[i]);
 		if (u != v)
 			return u < v ? -1 : 1;
 	}
 	return 0;
 }
 
+static int compare_tcp(const void *a, const void *b)
+{
+	return compare_endpoints((const uint32_t *)a + 1, (const uint32_t *)b + 1, 2);
+}
+
 static int compare_udp(const void *a, const void *b)
 {
-	const uint32_t *x = a, *y = b;
-	if (x[0] != y[0])
-		return ntohl(x[0]) < ntohl(y[0]) ? -1 : 1;
-	if (x[1] != y[1])
-		return ntohs((uint16_t)x[1]) < ntohs((uint16_t)y[1]) ? -1 : 1;
-	return 0;
+	return compare_endpoints(a, b, 1);
 }
 
 /*
