@@ -299,8 +299,6 @@ namespace PortViewer
 					}
 				}
 			}
-			// Runs before the UDP table is read, so a process lookup failure here aborts the whole
-			// rebuild and leaves udpInfoList null.
 			SetProcessNameOfTcpInfo();
 
 			{
@@ -325,10 +323,12 @@ namespace PortViewer
 		/// </summary>
 		void SetProcessNameOfTcpInfo() {
 			foreach(TcpInfo tcpInfo in tcpInfoList) {
-				// GetProcessById throws if the process has exited since the table was read, which
-				// fails the whole rebuild.
-				Process p = Process.GetProcessById(tcpInfo.ProcessId);
-				tcpInfo.ProcessName = p.ProcessName ;
+				// テーブルを読んだ後に終了したプロセスは、名前を空のままにする。
+				try {
+					Process p = Process.GetProcessById(tcpInfo.ProcessId);
+					tcpInfo.ProcessName = p.ProcessName ;
+				} catch(Exception) {
+				}
 			}
 		}
 
@@ -337,8 +337,12 @@ namespace PortViewer
 		/// </summary>
 		void SetProcessNameOfUdpInfo() {
 			foreach(UdpInfo udpInfo in udpInfoList) {
-				Process p = Process.GetProcessById(udpInfo.ProcessId);
-				udpInfo.ProcessName = p.ProcessName ;
+				// テーブルを読んだ後に終了したプロセスは、名前を空のままにする。
+				try {
+					Process p = Process.GetProcessById(udpInfo.ProcessId);
+					udpInfo.ProcessName = p.ProcessName ;
+				} catch(Exception) {
+				}
 			}
 		}
 

@@ -347,9 +347,10 @@ namespace PortViewer
 			System.Threading.Thread thread = new System.Threading.Thread(
 				new System.Threading.ThreadStart(delegate {
 					ProcessInfo target = new ProcessInfo();
-					// プロセス終了処理結果通知イベントのリスナ登録
-					target.TerminateEvent +=
-						new ProcessTerminateEvent(this.NotifyKillResult);
+					// プロセス終了処理結果通知イベントのリスナ登録 (通知はメインスレッドで処理する)
+					target.TerminateEvent += delegate(int val) {
+						this.Invoke(new ProcessTerminateEvent(this.NotifyKillResult), val);
+					};
 					// 指定したプロセスを終了させる
 					target.Terminate(info);
 				}

@@ -1,11 +1,14 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using PortViewer.Net;
 using Xunit;
 
 namespace PortViewer.Tests
@@ -71,6 +74,19 @@ namespace PortViewer.Tests
 			Gui.Raise(Tcp, "OnColumnClick", new ColumnClickEventArgs(6));
 			string[] states = Gui.Rows(Tcp).Select(r => r[6]).ToArray();
 			Assert.Equal(states.OrderBy(s => s, StringComparer.CurrentCulture), states);
+		}
+
+		[Fact]
+		public void NameLookupLeavesNameEmptyWhenOwnerHasExited()
+		{
+			BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+			foreach (PortInfo row in new PortInfo[] { new TcpInfo(), new UdpInfo() }) {
+				string kind = row is TcpInfo ? "Tcp" : "Udp";
+				row.ProcessId = int.MaxValue;
+				typeof(ListForm).GetField(kind.ToLower() + "InfoList", flags).SetValue(form, new ArrayList { row });
+				typeof(ListForm).GetMethod("SetProcessNameOf" + kind + "Info", flags).Invoke(form, null);
+				Assert.Equal("", row.ProcessName);
+			}
 		}
 
 		static ListViewItem Row(params string[] cells)

@@ -123,13 +123,30 @@ namespace PortViewer.Tests
 		}
 
 		[Fact]
-		public void WindowKillAnsweredNoLeavesProcess()
+		public void WindowKillAnsweredNoLeavesProcessAndYesEndsItReportingOnTheWindowsThread()
 		{
 			using (ProcessInfoForm form = new ProcessInfoForm(Filled())) {
 				form.Show();
 				Gui.Answering(() => Gui.Click(form, Messages.PFKillProcess), Gui.Press(Messages.ConfirmDialogTitle, "No"));
+				Assert.False(sleeper.WaitForExit(500));
+				bool reported = false;
+				Gui.Answering(() => {
+					Gui.Click(form, Messages.PFKillProcess);
+					// The result comes from a worker thread; the window's thread keeps running meanwhile.
+					for (DateTime end = DateTime.Now.AddSeconds(20); !reported && DateTime.Now < end; Thread.Sleep(10)) {
+						Application.DoEvents();
+					}
+				}, Gui.Press(Messages.ConfirmDialogTitle, "Yes"), dialog => {
+					// A dialog shown from the worker thread would belong to that thread.
+					if (dialog.Text != Messages.ResultDialogTitle || dialog.InvokeRequired) {
+						return false;
+					}
+					Gui.Click(dialog, "OK");
+					return reported = true;
+				});
+				Assert.True(Gui.Field<Button>(form, "killButton").Enabled);
 			}
-			Assert.False(sleeper.WaitForExit(500));
+			Assert.True(sleeper.WaitForExit(5000));
 		}
 
 		[Fact]
