@@ -173,7 +173,7 @@ static uint32_t get_table(const char *path, int tcp, void *buffer, int32_t *size
 	return error;
 }
 
-/* The table is allocated here and, as on Windows, left to the caller; its address goes to *out. */
+/* The table is allocated here and, as on Windows, left to the caller to free with HeapFree; its address goes to *out. */
 static uint32_t allocate_table(const char *path, int tcp, void **out, int32_t order, uint32_t af)
 {
 	uint32_t *table, size;
@@ -209,6 +209,13 @@ void *GetProcessHeap(void)
 {
 	static int heap;
 	return &heap;
+}
+
+/* The one heap here is the C library's, so its blocks go back with free. */
+int32_t HeapFree(void *heap, uint32_t flags, void *memory)
+{
+	free(memory);
+	return 1;
 }
 
 /* There is no Windows shell here, so no icon is ever found. */

@@ -26,7 +26,7 @@ namespace PortViewer.Net
 				IntPtr heap = GetProcessHeap();
 				pTcpTable = Marshal.AllocHGlobal(IntPtr.Size);
 				// The API writes a pointer to a table it allocates on the process heap into
-				// pTcpTable; that table itself is not freed here.
+				// pTcpTable; that table is freed with HeapFree once it is read.
 				uint error = AllocateAndGetTcpExTableFromStack(
 								 pTcpTable
 								,true
@@ -36,7 +36,9 @@ namespace PortViewer.Net
 								);
 				if(error == NO_ERROR) {
 					IntPtr pTcpTableBuff = Marshal.ReadIntPtr(pTcpTable);
-					return parseTcpTable(pTcpTableBuff);
+					IList tcpTable = parseTcpTable(pTcpTableBuff);
+					HeapFree(heap, 0, pTcpTableBuff);
+					return tcpTable;
 				}
 			} catch(Exception ex) {
 				throw new Exception("AllocateAndGetTcpExTableFromStack() の実行に失敗しました。\r\n" + ex.ToString());
@@ -134,6 +136,17 @@ namespace PortViewer.Net
 		/// <returns>ヒープハンドルです。</returns>
 		[DllImport("kernel32.dll")]
 		private static extern IntPtr GetProcessHeap();
+
+		/// <summary>
+		/// ヒープに確保されたメモリを解放します。
+		/// "kernel32.dll" の HeapFree() を使用します。
+		/// </summary>
+		/// <param name="hHeap">ヒープハンドル。</param>
+		/// <param name="dwFlags">解放のフラグ。</param>
+		/// <param name="lpMem">解放するメモリ。</param>
+		/// <returns>成功したかどうか。</returns>
+		[DllImport("kernel32.dll")]
+		private static extern bool HeapFree(IntPtr hHeap, uint dwFlags, IntPtr lpMem);
 
 		/// <summary>
 		/// TCP/IPの通信ポートを取得します。

@@ -13,6 +13,9 @@ namespace PortViewer.Net
 		[DllImport("kernel32.dll")]
 		static extern IntPtr GetProcessHeap();
 
+		[DllImport("kernel32.dll")]
+		static extern bool HeapFree(IntPtr hHeap, uint dwFlags, IntPtr lpMem);
+
 		[DllImport("iphlpapi.dll")]
 		private static extern uint AllocateAndGetUdpExTableFromStack(IntPtr ppUDPTable,bool bOrder,IntPtr hHeap,uint dwFlags,uint dwFamily);
 
@@ -22,7 +25,7 @@ namespace PortViewer.Net
 
 		/// <summary>
 		/// Uses the older API, which allocates the table itself on the given heap and writes a
-		/// pointer to it into the pointer-sized buffer.
+		/// pointer to it into the pointer-sized buffer. The table is freed from that heap once read.
 		/// </summary>
 		public IList AllocateAndGetUdpExTableFromStack()
 		{
@@ -33,7 +36,9 @@ namespace PortViewer.Net
 				uint retval = AllocateAndGetUdpExTableFromStack(pUdpTable, true, hHeap, 0, SockAddr.AF_INET);
 				if (retval == 0) {
 					IntPtr pTable = Marshal.ReadIntPtr(pUdpTable);
-					return parseUdpTable(pTable);
+					IList result = parseUdpTable(pTable);
+					HeapFree(hHeap, 0, pTable);
+					return result;
 				}
 			} catch (Exception ex) {
 				throw new Exception("AllocateAndGetUdpExTableFromStack() の実行に失敗しました。\r\n" + ex.ToString());
