@@ -243,8 +243,11 @@ namespace PortViewer.Utilities
 					WorkingSetSize = obj["WorkingSetSize"].ToString();
 				}
 				// ProcessId is unique, so only the first match is read.
+				obj.Dispose();
 				break;
 			}
+			coll.Dispose();
+			srch.Dispose();
 			// ProcessId is set only when WMI returns a row, so an empty value means no process
 			// matched.
 			if (ProcessId == String.Empty) {
@@ -339,6 +342,8 @@ namespace PortViewer.Utilities
 				TerminateEvent(PROCESS_KILLED);
 			} catch {
 				TerminateEvent(FAILED_TO_TERMINATE);
+			} finally {
+				process.Dispose();
 			}
 		}
 		#endregion
@@ -360,8 +365,17 @@ namespace PortViewer.Utilities
 				TerminateEvent(NO_PROCESS_FOUND);
 				return null;
 			}
-			if (process.HasExited) {
-				TerminateEvent(PROCESS_NOT_RUNNING);
+			// HasExited throws when the process denies us its state, and that is reported as
+			// FAILED_TO_TERMINATE.
+			try {
+				if (process.HasExited) {
+					process.Dispose();
+					TerminateEvent(PROCESS_NOT_RUNNING);
+					return null;
+				}
+			} catch {
+				process.Dispose();
+				TerminateEvent(FAILED_TO_TERMINATE);
 				return null;
 			}
 			// Process ids are reused. Calling Fill replaces this object's fields with the live
@@ -369,6 +383,7 @@ namespace PortViewer.Utilities
 			// and path all still match the snapshot the user saw.
 			if (info != null) {
 				if (!Fill(id)) {
+					process.Dispose();
 					TerminateEvent(FAILED_TO_TERMINATE);
 					return null;
 				}
@@ -376,6 +391,7 @@ namespace PortViewer.Utilities
 				    info.Name != Name ||
 				    info.CreationDate != CreationDate ||
 				    info.ExecutablePath != ExecutablePath) {
+					process.Dispose();
 					TerminateEvent(FAILED_TO_TERMINATE);
 					return null;
 				}

@@ -20,13 +20,18 @@ namespace System.Management
 		public string QueryString { get; private set; }
 	}
 
-	public class ManagementObjectSearcher
+	public class ManagementObjectSearcher : IDisposable
 	{
 		private readonly ObjectQuery query;
 
 		public ManagementObjectSearcher(ObjectQuery query)
 		{
 			this.query = query;
+		}
+
+		/// <summary>Nothing is held here: /proc is read and closed in Get.</summary>
+		public void Dispose()
+		{
 		}
 
 		public ManagementObjectCollection Get()
@@ -46,7 +51,7 @@ namespace System.Management
 		}
 	}
 
-	public class ManagementObjectCollection : IEnumerable
+	public class ManagementObjectCollection : IEnumerable, IDisposable
 	{
 		private readonly List<ManagementObject> objects;
 
@@ -59,9 +64,13 @@ namespace System.Management
 		{
 			return objects.GetEnumerator();
 		}
+
+		public void Dispose()
+		{
+		}
 	}
 
-	public class ManagementObject
+	public class ManagementObject : IDisposable
 	{
 		/// <summary>Linux reports process times in clock ticks of 1/100 s (USER_HZ).</summary>
 		private const long ticksPerSecond = 100;
@@ -75,6 +84,10 @@ namespace System.Management
 				object value;
 				return properties.TryGetValue(propertyName, out value) ? value : null;
 			}
+		}
+
+		public void Dispose()
+		{
 		}
 
 		/// <summary>Reads /proc/pid, or returns null when there is no such process.</summary>
