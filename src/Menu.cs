@@ -84,6 +84,7 @@ namespace PortViewer
 			// active window.
 			dialog.StartPosition = FormStartPosition.CenterParent;
 			dialog.ShowDialog();
+			dialog.Dispose();
 		}
 		#endregion
 	}

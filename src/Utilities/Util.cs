@@ -15,6 +15,8 @@ namespace PortViewer.Utilities
 		                                           ref SHFILEINFO psfi,
 		                                           uint cbSizeFileInfo,
 		                                           uint uFlags);
+		[DllImport("user32.dll")]
+		private static extern bool DestroyIcon(IntPtr hIcon);
 		#endregion
 		#region 構造体
 		private struct SHFILEINFO
@@ -48,7 +50,9 @@ namespace PortViewer.Utilities
 			IntPtr ret = SHGetFileInfo(Application.ExecutablePath, 0, ref shInfo,  (uint)Marshal.SizeOf(shInfo), SHGFI_ICON);
 			// SHGetFileInfo returns zero on failure, and hIcon is only filled on success.
 			if (ret != (IntPtr)0) {
-				AppIcon = Icon.FromHandle(shInfo.hIcon);
+				// The shell's handle is copied into an icon that owns its own, then destroyed.
+				AppIcon = (Icon)Icon.FromHandle(shInfo.hIcon).Clone();
+				DestroyIcon(shInfo.hIcon);
 				IconImage = AppIcon.ToBitmap();
 				return true;
 			} else {
