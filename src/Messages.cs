@@ -189,7 +189,7 @@ namespace PortViewer
 		private const string pfKilled =
 			"指定プロセスを強制終了しました。最新の情報に更新してください。";
 		/// <summary>
-		/// Shown for result code 2. The user is pointed to the process ID so they can end the
+		/// Shown for FAILED_TO_TERMINATE. The user is pointed to the process ID so they can end the
 		/// process by another route.
 		/// </summary>
 		private const string pfFailed       =

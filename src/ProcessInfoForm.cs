@@ -368,23 +368,23 @@ namespace PortViewer
 			this.ClearStatus();
 
 			// 終了処理の結果を通知
-			if (result == 0) {
+			if (result == ProcessInfo.NO_PROCESS_FOUND) {
 				MessageBox.Show(this, Messages.PFNoProcess,
 					Messages.ResultDialogTitle, MessageBoxButtons.OK,
 					MessageBoxIcon.Information);
-			} else if (result == 1) {
+			} else if (result == ProcessInfo.PROCESS_NOT_RUNNING) {
 				MessageBox.Show(this, Messages.PFProcessExited,
 					Messages.ResultDialogTitle, MessageBoxButtons.OK,
 					MessageBoxIcon.Information);
-			} else if (result == 2) {
+			} else if (result == ProcessInfo.FAILED_TO_TERMINATE) {
 				MessageBox.Show(this, Messages.PFFailed,
 					Messages.ErrorDialogTitle, MessageBoxButtons.OK,
 					MessageBoxIcon.Error);
-			} else if (result == 3) {
+			} else if (result == ProcessInfo.PROCESS_TERMINATED) {
 				MessageBox.Show(this, Messages.PFTerminated,
 					Messages.ResultDialogTitle, MessageBoxButtons.OK,
 					MessageBoxIcon.None);
-			} else if (result == 4) {
+			} else if (result == ProcessInfo.PROCESS_KILLED) {
 				MessageBox.Show(this, Messages.PFKilled,
 					Messages.ResultDialogTitle, MessageBoxButtons.OK,
 					MessageBoxIcon.None);
