@@ -630,8 +630,8 @@ namespace PortViewer
 					}
 					// Compared numerically because strings sort "80" after "443"; for example 80 <
 					// 443 here, but "80" > "443" as text.
-					long tmp1 = (long)long.Parse(s1);
-					long tmp2 = (long)long.Parse(s2);
+					long tmp1 = long.Parse(s1);
+					long tmp2 = long.Parse(s2);
 					if(tmp1 < tmp2) {
 						return -1;
 					} else if(tmp1 > tmp2) {

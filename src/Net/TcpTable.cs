@@ -105,8 +105,7 @@ namespace PortViewer.Net
 			IntPtr rowPointer = new IntPtr(pTcpTable.ToInt64() + Marshal.SizeOf(typeof(uint)));
 			IList tcpTable =new ArrayList();
 			for(int i=0; i<rowCount; i++) {
-				MIB_TCPROW_OWNER_PID tableRow = new MIB_TCPROW_OWNER_PID();
-				tableRow = (MIB_TCPROW_OWNER_PID)Marshal.PtrToStructure(rowPointer,typeof(MIB_TCPROW_OWNER_PID));
+				MIB_TCPROW_OWNER_PID tableRow = (MIB_TCPROW_OWNER_PID)Marshal.PtrToStructure(rowPointer,typeof(MIB_TCPROW_OWNER_PID));
 				TcpInfo tcpInfo = new TcpInfo();
 				tcpInfo.ProcessId = (int)tableRow.dwProcessId;
 				tcpInfo.State = tableRow.dwState;

@@ -31,7 +31,7 @@ namespace PortViewer.Net
 		{
 			IntPtr pUdpTable = IntPtr.Zero;
 			try {
-				IntPtr hHeap = new IntPtr(GetProcessHeap().ToInt64());
+				IntPtr hHeap = GetProcessHeap();
 				pUdpTable = Marshal.AllocHGlobal(IntPtr.Size);
 				uint retval = AllocateAndGetUdpExTableFromStack(pUdpTable, true, hHeap, 0, SockAddr.AF_INET);
 				if (retval == 0) {
@@ -82,8 +82,7 @@ namespace PortViewer.Net
 			IntPtr pOwnEntry = new IntPtr(pUdpTable.ToInt64() + Marshal.SizeOf(typeof(UInt32)));
 			IList result = new ArrayList();
 			for (int i = 0; i < numEntries; i++) {
-				MIB_UDPROWEX ownEntry = new MIB_UDPROWEX();
-				ownEntry = (MIB_UDPROWEX)Marshal.PtrToStructure(pOwnEntry, typeof(MIB_UDPROWEX));
+				MIB_UDPROWEX ownEntry = (MIB_UDPROWEX)Marshal.PtrToStructure(pOwnEntry, typeof(MIB_UDPROWEX));
 				
 				UdpInfo info = new UdpInfo();
 

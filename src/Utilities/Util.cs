@@ -49,7 +49,7 @@ namespace PortViewer.Utilities
 			// ファイル名からアイコンを取り出す
 			IntPtr ret = SHGetFileInfo(Application.ExecutablePath, 0, ref shInfo,  (uint)Marshal.SizeOf(shInfo), SHGFI_ICON);
 			// SHGetFileInfo returns zero on failure, and hIcon is only filled on success.
-			if (ret != (IntPtr)0) {
+			if (ret != IntPtr.Zero) {
 				// The shell's handle is copied into an icon that owns its own, then destroyed.
 				AppIcon = (Icon)Icon.FromHandle(shInfo.hIcon).Clone();
 				DestroyIcon(shInfo.hIcon);
