@@ -93,7 +93,7 @@ namespace PortViewer
 			// 最小のフォームサイズ。
 			this.MinimumSize = new Size(formWidth, formHeight);
 			// 起動時チェック。
-			this.Shown += delegate(object s, EventArgs even) {
+			this.Shown += delegate(object s, EventArgs e) {
 				// Runs on Shown, after the constructor; initException is only non-null when
 				// portInfoInitialized is false, so the dereference there is guarded by that flag.
 				this.InitialCheck();

@@ -61,7 +61,7 @@ namespace PortViewer.Utilities
 		}
 		#endregion
 
-		#region CopyToClipBoard()
+		#region ExportToClipBoard()
 		/// <summary>
 		/// Copies only the selected rows as tab-separated text, one CRLF-ended line per row. With
 		/// nothing selected the clipboard receives an empty string.
